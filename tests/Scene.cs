@@ -71,7 +71,7 @@ namespace CloverPitPolishMod.Tests
             return copy.GetPixels32();
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Console.SetOut(console);
             foreach ((string path, byte[] content) in replaced)
