@@ -19,8 +19,9 @@ namespace CloverPitPolishMod.Tests
         [Fact]
         public void TheShopSignIsRepaintedToReadTalizmany()
         {
-            // English lettering: dark in rows 12 to 19 from column 4 to 92; row 11 light, row 20 lighter.
-            Texture2D english = Paint("Texture_CharmLabel_EN", 96, 32, (x, y) => y >= 12 && y <= 19 && x >= 4 && x <= 92);
+            // English lettering: dark in rows 12 to 19 from column 4 to 92, and in row 11 from column 60.
+            Texture2D english = Paint("Texture_CharmLabel_EN", 96, 32,
+                (x, y) => (y >= 12 && y <= 19 || y == 11 && x >= 60) && x >= 4 && x <= 92);
             MatTextureSwitcher_Localizer sign = Switcher("Mat Lucky Charms Label", english);
             StartPlugin();
 
@@ -30,9 +31,12 @@ namespace CloverPitPolishMod.Tests
             Assert.Equal("Texture_CharmLabel_PL", shown.name);
             Color32[] pixels = ReadBack(shown);
             Color32 At(int column, int row) => pixels[(31 - row) * 96 + column];
-            // Row 12 holds no new letter: its old lettering takes the background of row 11.
+            // Row 12 holds no new letter: its old lettering takes the background of row 11 in even
+            // columns and of row 20 in odd ones, or a plain wood colour where that is dark too.
             Assert.DoesNotContain(Enumerable.Range(4, 89), column => IsDark(At(column, 12)));
             Assert.Equal(At(10, 11), At(10, 12));
+            Assert.Equal(At(11, 20), At(11, 12));
+            Assert.Equal(new Color32(189, 163, 121, 255), At(60, 12));
             // The T's top bar in row 13 from column 9, and the Y's stem ending in column 88.
             Assert.All(Enumerable.Range(9, 7), column => Assert.Equal(new Color32(34, 21, 13, 255), At(column, 13)));
             Assert.False(IsDark(At(8, 13)));

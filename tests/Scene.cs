@@ -49,12 +49,15 @@ namespace CloverPitPolishMod.Tests
 
         protected void ReplaceTable(string text) => ReplaceFile("tlumaczenia_pl.txt", Encoding.UTF8.GetBytes(text));
 
-        /// <summary>A shipped texture, not readable: dark where ink(column, row from the top) holds.</summary>
+        /// <summary>
+        /// A shipped texture, not readable: dark where ink(column, row from the top) holds, elsewhere
+        /// light with a green that tells the rows apart.
+        /// </summary>
         protected static Texture2D Paint(string name, int width, int height, Func<int, int, bool> ink)
         {
             Texture2D texture = new Texture2D(width, height) { name = name };
             texture.SetPixels32(Enumerable.Range(0, width * height).Select(i => ink(i % width, height - 1 - i / width)
-                ? new Color32(40, 30, 20, 255) : new Color32(200, 170, 130, 255)).ToArray());
+                ? new Color32(40, 30, 20, 255) : new Color32(200, (byte)(100 + height - 1 - i / width), 130, 255)).ToArray());
             texture.Apply(false, true);
             return texture;
         }
@@ -71,11 +74,17 @@ namespace CloverPitPolishMod.Tests
             return copy.GetPixels32();
         }
 
+        protected void RestoreFiles()
+        {
+            foreach ((string path, byte[] content) in replaced)
+                File.WriteAllBytes(path, content);
+            replaced.Clear();
+        }
+
         public virtual void Dispose()
         {
             Console.SetOut(console);
-            foreach ((string path, byte[] content) in replaced)
-                File.WriteAllBytes(path, content);
+            RestoreFiles();
         }
     }
 }
