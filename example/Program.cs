@@ -19,8 +19,7 @@ for (int i = 0; i < menu.Length; i++)
     source.mTerms.Add(new TermData { Term = menu[i], Languages = new[] { english[i] } });
 source.UpdateDictionary(true);
 LocalizationManager.Sources.Add(source);
-LocalizationManager.OnLocalize += () =>
-    Console.WriteLine("Menu (" + LocalizationManager.CurrentLanguage + "): " + string.Join(", ", menu.Select(Translation.Get)));
+LocalizationManager.OnLocalize += ShowMenu;
 
 // The game's fonts, with ASCII letters only, and a text using each.
 const string Ascii = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
@@ -47,10 +46,12 @@ new GameObject("BepInEx_Manager").AddComponent<PolishPlugin>();
 Console.WriteLine("Startup texts:");
 foreach (string key in new[] { "INTRO_WELCOME", "INTRO_DEADLINE", "UI_PROMPT_CONTINUE", "UI_PROMPT_YES", "UI_PROMPT_NO", "POP_UP_TITLE_WARNING", "MENU_PLAY" })
     Console.WriteLine("  " + key + " = " + Translation.Get(key).Replace("\n", " / "));
+ShowMenu();
 
 // Ten seconds at 30 frames a second: the plug-in's passes run at the start, after 4 s and after 8 s.
 FrameRunner.Run(300, 1f / 30f);
 
+ShowMenu();
 sign.Refresh();
 graffiti.Refresh();
 mainMenu.OptionsUpdateText_Desktop();
@@ -66,6 +67,9 @@ foreach (TMP_FontAsset font in fonts)
     Console.WriteLine(font.name + " falls back on " + (fallback == null ? "nothing" : fallback.name + " (" + fallback.faceInfo.familyName
         + ") for " + string.Concat(fallback.characterTable.Select(character => (char)character.unicode))));
 }
+
+void ShowMenu() =>
+    Console.WriteLine("Menu (" + LocalizationManager.CurrentLanguage + "): " + string.Join(", ", menu.Select(Translation.Get)));
 
 TMP_FontAsset LoadFont(string name, string file)
 {

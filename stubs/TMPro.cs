@@ -9,7 +9,7 @@ using UnityEngine;
 namespace TMPro
 {
     public enum AtlasPopulationMode { Static, Dynamic }
-    public enum GlyphRenderMode { SDFAA, RASTER }
+    public enum GlyphRenderMode { SDFAA }
 
     public struct FaceInfo
     {
