@@ -31,12 +31,12 @@ namespace UnityEngine
             live.Remove(obj);
         }
 
-        internal static IEnumerable<T> Live<T>() => live.OfType<T>().ToArray();
+        internal static T[] Live<T>() => live.OfType<T>().ToArray();
     }
 
     public static class Resources
     {
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.Live<T>().ToArray();
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.Live<T>();
     }
 
     public static class Time
