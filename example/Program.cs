@@ -7,6 +7,7 @@ using Panik;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using static Textures;
 
 string pluginDirectory = Path.GetDirectoryName(typeof(PolishPlugin).Assembly.Location);
 
@@ -78,27 +79,4 @@ TMP_FontAsset LoadFont(string name, string file)
     font.TryAddCharacters(Ascii, out _, false);
     new GameObject(name + " Text").AddComponent<TMP_Text>().font = font;
     return font;
-}
-
-// A texture as the game ships it: not readable once uploaded. Dark where ink(column, row from the top) holds.
-static Texture2D Paint(string name, int width, int height, Func<int, int, bool> ink)
-{
-    Texture2D texture = new Texture2D(width, height) { name = name };
-    texture.SetPixels32(Enumerable.Range(0, width * height).Select(i => ink(i % width, height - 1 - i / width)
-        ? new Color32(40, 30, 20, 255) : new Color32(200, 170, 130, 255)).ToArray());
-    texture.Apply(false, true);
-    return texture;
-}
-
-// Reads a texture back as the engine allows: Blit into a render texture, then ReadPixels.
-static Color32[] ReadBack(Texture texture)
-{
-    RenderTexture target = RenderTexture.GetTemporary(texture.width, texture.height, 0, RenderTextureFormat.ARGB32);
-    Graphics.Blit(texture, target);
-    RenderTexture.active = target;
-    Texture2D copy = new Texture2D(texture.width, texture.height);
-    copy.ReadPixels(new Rect(0, 0, texture.width, texture.height), 0, 0, false);
-    RenderTexture.active = null;
-    RenderTexture.ReleaseTemporary(target);
-    return copy.GetPixels32();
 }

@@ -49,31 +49,6 @@ namespace CloverPitPolishMod.Tests
 
         protected void ReplaceTable(string text) => ReplaceFile("tlumaczenia_pl.txt", Encoding.UTF8.GetBytes(text));
 
-        /// <summary>
-        /// A shipped texture, not readable: dark where ink(column, row from the top) holds, elsewhere
-        /// light with a green that tells the rows apart.
-        /// </summary>
-        protected static Texture2D Paint(string name, int width, int height, Func<int, int, bool> ink)
-        {
-            Texture2D texture = new Texture2D(width, height) { name = name };
-            texture.SetPixels32(Enumerable.Range(0, width * height).Select(i => ink(i % width, height - 1 - i / width)
-                ? new Color32(40, 30, 20, 255) : new Color32(200, (byte)(100 + height - 1 - i / width), 130, 255)).ToArray());
-            texture.Apply(false, true);
-            return texture;
-        }
-
-        /// <summary>Reads a texture back as the engine allows, through Blit and ReadPixels.</summary>
-        protected static Color32[] ReadBack(Texture texture)
-        {
-            RenderTexture target = RenderTexture.GetTemporary(texture.width, texture.height, 0, RenderTextureFormat.ARGB32);
-            Graphics.Blit(texture, target);
-            RenderTexture.active = target;
-            Texture2D copy = new Texture2D(texture.width, texture.height);
-            copy.ReadPixels(new Rect(0, 0, texture.width, texture.height), 0, 0, false);
-            RenderTexture.active = null;
-            return copy.GetPixels32();
-        }
-
         protected void RestoreFiles()
         {
             foreach ((string path, byte[] content) in replaced)
