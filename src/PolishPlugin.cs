@@ -274,16 +274,16 @@ namespace CloverPitPolishMod
                 {
                     continue;
                 }
-                string source, patch;
+                string patch, textureName;
                 switch (material.name)
                 {
                     case "Mat T Real Question":
-                        source = "GraffitiJawaPytanie";
-                        patch = "texture_real1";
+                        patch = "GraffitiJawaPytanie";
+                        textureName = "texture_real1";
                         break;
                     case "Mat T Real":
-                        source = "GraffitiJawaWykrzykniki";
-                        patch = "texture_real2";
+                        patch = "GraffitiJawaWykrzykniki";
+                        textureName = "texture_real2";
                         break;
                     default:
                         continue;
@@ -291,9 +291,9 @@ namespace CloverPitPolishMod
                 Texture original = material.mainTexture;
                 // Matching on the texture name prevents patching twice: the patched texture is
                 // named with a "_PL" suffix, so it no longer matches on later passes.
-                if (original && original.name == patch)
+                if (original && original.name == textureName)
                 {
-                    material.mainTexture = GetPatchedArtwork(original, source);
+                    material.mainTexture = GetPatchedArtwork(original, patch);
                 }
             }
         }
